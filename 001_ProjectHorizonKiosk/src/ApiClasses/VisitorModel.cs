@@ -9,7 +9,7 @@ namespace ProjectHorizonKiosk.ApiClasses
     /// </summary>
     public class KioskRegistrationResponse
     {  
-        public RegisterKioskResponseModel. RegisterKioskModel RegisterKioskData { get; set; }
+        public DataModels.RegisterKioskResponseModel.RegisterKioskModel RegisterKioskData { get; set; }
         public bool success { get; set; }
         public string message { get; set; }
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using ProjectHorizonKiosk.DataModels;
-using ProjectHorizonKiosk.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -52,10 +51,10 @@ namespace ProjectHorizonKiosk.CustomControls
         public static readonly BindableProperty AssterSikVisibleProperty = BindableProperty.Create("AssterSikVisible", typeof(Boolean), typeof(EntryDetailsControl), false, defaultBindingMode: BindingMode.TwoWay);
         public static readonly BindableProperty HintTitleProperty = BindableProperty.Create("TitleHint", typeof(String), typeof(EntryDetailsControl), null, defaultBindingMode: BindingMode.TwoWay);
         /// <summary>
-        /// Text flows from the control to the source, so the host reads what was typed. Setting it
-        /// from code still reaches the entry through OnPropertyChanged.
+        /// Text flows both ways: the host reads what was typed, and a value the host sets reaches
+        /// the entry through OnPropertyChanged.
         /// </summary>
-        public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(String), typeof(EntryDetailsControl), null, defaultBindingMode: BindingMode.OneWayToSource);
+        public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(String), typeof(EntryDetailsControl), null, defaultBindingMode: BindingMode.TwoWay);
         public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(Command), typeof(EntryDetailsControl), null, defaultBindingMode: BindingMode.TwoWay);
         public static readonly BindableProperty OnSearchCommandProperty = BindableProperty.Create("Command", typeof(Command), typeof(EntryDetailsControl), null, defaultBindingMode: BindingMode.TwoWay);
         public static BindableProperty EntryhintsProperty = BindableProperty.Create("Entryhints", typeof(ObservableCollection<Employee>), typeof(EntryDetailsControl), null, defaultBindingMode: BindingMode.TwoWay);

@@ -135,13 +135,15 @@ namespace ProjectHorizonKiosk.Views
             {
                 return;
             }
-            // This flag is never reset here, so after the first call every later call returns at
-            // once.
+            // The flag is cleared when the wait ends, so the next idle period starts a slideshow
+            // again.
             slideshowOpStarted = true;
             await Task.Run(() =>
             {
                 Thread.Sleep(60000);
             });
+            slideshowOpStarted = false;
+            StartSlideshow();
         }
 
         protected override void OnDisappearing()

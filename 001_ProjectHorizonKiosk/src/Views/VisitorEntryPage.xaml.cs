@@ -9,7 +9,8 @@ namespace ProjectHorizonKiosk.Views
         SigninPrompt,
         VisitorEntryPage,
         BadgePrintPage,
-        ActivationPage
+        ActivationPage,
+        Camera
     }
      /// <summary>
      /// Contract for the visitor entry page, letting the sign-in flow drive questions, alerts and

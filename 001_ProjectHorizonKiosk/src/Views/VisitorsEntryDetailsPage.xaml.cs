@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 using ZXing.Net.Mobile.Forms;
 using ProjectHorizonKiosk.HelperClasses;
 using ProjectHorizonKiosk.ApiClasses;
-using ProjectHorizonKiosk.DatabaseClasses;
 
 namespace ProjectHorizonKiosk.Views
 {
