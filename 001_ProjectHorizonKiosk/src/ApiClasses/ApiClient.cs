@@ -19,7 +19,7 @@ namespace ProjectHorizonKiosk.ApiClasses
         /// request.
         /// </summary>
         public static HttpClient httpClient = new HttpClient();
-        public static readonly string BaseUrl = "https://horizon-api.example/";
+        public static readonly string BaseUrl = Environment.GetEnvironmentVariable("HORIZON_API_URL") ?? "https://horizon-api.example/";
 
         /// <summary>
         /// The Contains check stops the session header being added again on each call, which would
@@ -187,7 +187,7 @@ namespace ProjectHorizonKiosk.ApiClasses
         {
             try {
                 string kiosk_id = (string)UtilityClass.GetPropertyData(UtilityClass.Variablenameclass.LicenseKeyPropertyStorageName);
-                string upload_img_url = BaseUrl + "/kiosk/" + kiosk_id + "/visitors/" + visitor_id + "/image";
+                string upload_img_url = BaseUrl + "kiosk/" + kiosk_id + "/visitors/" + visitor_id + "/image";
                 MultipartFormDataContent formdata = new MultipartFormDataContent();
                 // The form field is named "visitor" with file name "visitor.png", and the bytes
                 // are sent exactly as given.
@@ -221,7 +221,7 @@ namespace ProjectHorizonKiosk.ApiClasses
             try
             {
                 string kiosk_id = (string)UtilityClass.GetPropertyData(UtilityClass.Variablenameclass.LicenseKeyPropertyStorageName);
-                string upload_img_url = BaseUrl + "/kiosk/" + kiosk_id + "/visitors/" + visitor_id + "/signature";
+                string upload_img_url = BaseUrl + "kiosk/" + kiosk_id + "/visitors/" + visitor_id + "/signature";
                 MultipartFormDataContent formdata = new MultipartFormDataContent();
                 formdata.Add(new ByteArrayContent(image_array), "signature", "signature.png");
                 HttpResponseMessage response = await httpClient.PostAsync(upload_img_url, formdata);
