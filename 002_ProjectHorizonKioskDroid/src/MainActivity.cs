@@ -13,9 +13,6 @@ using ProjectHorizonKiosk.DataModels;
 using Android.App.Admin;
 using Xamarin.Forms;
 using System.IO;
-using Android.Preferences;
-using Android.Util;
-using Account = ProjectHorizonKiosk.Models.Account;
 
 
 namespace ProjectHorizonKiosk.Droid
@@ -102,10 +99,10 @@ namespace ProjectHorizonKiosk.Droid
         /// </summary>
         protected override void OnResume()
         {
-            GetLocationUpdate();
             // ConfigureLocationService builds its API client from this static activity, so it must
-            // point at the current activity.
+            // point at the current activity before GetLocationUpdate runs.
             GlobalClass.Activity = this;
+            GetLocationUpdate();
             base.OnResume();
         }
 
