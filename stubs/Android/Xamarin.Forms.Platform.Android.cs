@@ -218,8 +218,12 @@ namespace Xamarin.Forms.Platform.Android
             Page previous = onScreen;
             onScreen = top;
             previous?.SendDisappearing();
-            Console.WriteLine("screen: " + top?.GetType().Name + (string.IsNullOrEmpty(top?.Title) ? "" : " \"" + top.Title + "\""));
-            top?.SendAppearing();
+            if (top == null)
+                return;
+            Console.WriteLine("screen: " + top.GetType().Name + (string.IsNullOrEmpty(top.Title) ? "" : " \"" + top.Title + "\""));
+            // A page on screen has a platform, so its alerts show.
+            top.IsPlatformEnabled = true;
+            top.SendAppearing();
         }
 
         private void NavigationPage_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
