@@ -115,20 +115,21 @@ namespace ProjectHorizonKiosk.Tests
         }
 
         [Fact]
-        public async Task SlideShow_ShowsImagesInTurnUntilTapped()
+        public async Task SlideShow_StartsAfterAMinuteIdleShowsImagesInTurnUntilTapped()
         {
-            await Boot(Id);
-            SigninPropmptPage prompt = await Open<SigninPropmptPage>();
             var states = new List<bool>();
             MessagingCenter.Subscribe<object, bool>(states, "SlideShow", (sender, running) => states.Add(running));
-            await OnMain(() => DependencyService.Get<IGetUniqueDeviceId>().StartSlideShow(new List<string> { "1.png", "2.png" }));
-            var slide = (Image)((ContentPage)await Open<ContentPage>()).Content;
+            await Boot(Id);
+            SigninPropmptPage prompt = await Open<SigninPropmptPage>();
+            await Until(() => Top is ContentPage slides && slides.Content is Image, 70);
+            var slide = (Image)((ContentPage)Top).Content;
             Assert.True(UtilityClass.IsShowIngSideShow);
+            Assert.Equal("1.png", ((FileImageSource)slide.Source).File);
             await Until(() => ((FileImageSource)slide.Source).File == "2.png", 8);
             await OnMain(() => ((TapGestureRecognizer)slide.GestureRecognizers[0]).SendTapped(slide));
             Assert.Same(prompt, await Open<SigninPropmptPage>());
             Assert.Equal(new[] { true, false }, states);
-            Assert.False(prompt.IsSlideShowRunning);
+            Assert.False(prompt.IsSlideShowRunning || UtilityClass.IsShowIngSideShow);
             MessagingCenter.Unsubscribe<object, bool>(states, "SlideShow");
         }
 
