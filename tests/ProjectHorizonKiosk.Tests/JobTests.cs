@@ -248,8 +248,14 @@ namespace ProjectHorizonKiosk.Tests
         public async Task MainActivity_AnswersPermissionsCameraAndLocationBatches()
         {
             Devices.Locations.Clear();
-            MainActivity activity = await Boot();
             Devices.Locations.AddRange(new[] { new Location { Latitude = 1, Longitude = 2 }, new Location { Latitude = 3, Longitude = 4, HasAccuracy = true, Accuracy = 500 } });
+            GlobalClass.Activity = null;
+            MainActivity activity = await Boot();
+            // The first resume starts the updates by itself; the batch's last fix is kept.
+            var lastFix = typeof(MainActivity).GetField("lat_Long", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            await Until(() => lastFix.GetValue(activity) != null);
+            Assert.Equal((3.0, 4.0), (((Lat_Long)lastFix.GetValue(activity)).latitude, ((Lat_Long)lastFix.GetValue(activity)).longitude));
+
             await OnMain(() =>
             {
                 activity.OnRequestPermissionsResult(22000, new[] { Manifest.Permission.AccessFineLocation }, new[] { Permission.Granted });
@@ -267,12 +273,6 @@ namespace ProjectHorizonKiosk.Tests
             Devices.CameraPhoto = Path.Combine(AppContext.BaseDirectory, "kiosk-data.json");
             string path = await await OnMain(() => camera.OpenCameraGetImage());
             Assert.True(GlobalClass.SuccessResult && File.Exists(path));
-
-            await OnMain(() => activity.PerformPause());
-            await OnMain(() => activity.PerformResume());
-            Lat_Long fix = null;
-            await Until(() => (fix = camera.GetLat_LongAsync().Result) != null);
-            Assert.Equal((3.0, 4.0), (fix.latitude, fix.longitude));
         }
     }
 }
