@@ -50,9 +50,12 @@ namespace ProjectHorizonKiosk.Tests
                 await Until(() => hints.IsVisible);
                 await OnMain(() => hints.SelectedItem = ViewModel.EntryHints.Single());
             }
-            await OnMain(() => page.FindByName<TapGestureRecognizer>("NextPageFrameTap").SendTapped(page.FindByName<Frame>("NextPageButton")));
+            await TapNext(page);
             return await Open<DocumentVerificationPage>();
         }
+
+        private static Task TapNext(Page page) =>
+            OnMain(() => page.FindByName<TapGestureRecognizer>("NextPageFrameTap").SendTapped(page.FindByName<Frame>("NextPageButton")));
 
         private static async Task SaveSignature(DocumentVerificationPage page, bool draw)
         {
@@ -174,7 +177,7 @@ namespace ProjectHorizonKiosk.Tests
             await OnMain(() => hints.SelectedItem = ViewModel.EntryHints.First(e => e.name == "Alan Turing"));
             Assert.Equal(("Alan Turing", "Alan Turing", false), (ViewModel.SelectedHost.name, ViewModel.VisitorHost, hints.IsVisible));
 
-            await OnMain(() => page.FindByName<TapGestureRecognizer>("NextPageFrameTap").SendTapped(page.FindByName<Frame>("NextPageButton")));
+            await TapNext(page);
             await Until(() => Alerts.Contains("Required: Please fill in Full Name"));
 
             DocumentVerificationPage documents = await FillDetailsAndOpenDocuments();
@@ -183,7 +186,7 @@ namespace ProjectHorizonKiosk.Tests
         }
 
         [Fact]
-        public async Task Signature_ClearResetsBlankPadGoesHomeStrokesOpenBadgePage()
+        public async Task Signature_ClearResetsBlankPadGoesHomeAndBackStrokesOpenBadgePage()
         {
             DocumentVerificationPage page = await FillDetailsAndOpenDocuments();
             SignaturePadView pad = page.FindByName<SignaturePadView>("VisitorSignaturePad");
@@ -194,9 +197,13 @@ namespace ProjectHorizonKiosk.Tests
             Assert.Equal((0, false), (ViewModel.NumberOfStrokes, ViewModel.IsDocumentAccecpted));
 
             await SaveSignature(page, draw: false);
-            await Open<SigninPropmptPage>();
-
-            page = await FillDetailsAndOpenDocuments();
+            SigninPropmptPage prompt = await Open<SigninPropmptPage>();
+            await OnMain(() => prompt.FindByName<Button>("signinprompt_button_Signin").SendClicked());
+            VisitorsEntryDetailsPage entry = await Open<VisitorsEntryDetailsPage>();
+            await Until(() => entry.FindByName<StackLayout>("custom_questionlayout").Children.Count == 2);
+            await OnMain(() => Type(entry, "Company", "Doe Works"));
+            await TapNext(entry);
+            page = await Open<DocumentVerificationPage>();
             Devices.CameraPhoto = Path.Combine(AppContext.BaseDirectory, "kiosk-data.json");
             await SaveSignature(page, draw: true);
             await Open<VisitorsBadgePrintPage>();

@@ -122,7 +122,9 @@ namespace ProjectHorizonKiosk.ViewModels
         /// </summary>
         private async void NextPage()
         {
-            if (IsDocumentAcknowledgeGridVisible)
+            // The step is the page on screen, so a visitor sent back from the document page
+            // starts again at the entry step.
+            if (entryPage is DocumentVerificationPage)
             {
                 if (!IsDocumentAccecpted || NumberOfStrokes < 1 || string.IsNullOrWhiteSpace(SignatureBase64Stream))
                     return;
