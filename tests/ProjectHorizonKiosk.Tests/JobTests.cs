@@ -153,6 +153,11 @@ namespace ProjectHorizonKiosk.Tests
             Assert.Equal("Vera Visitor", await OnMain(() => Field(page, "Full Name").FindByName<Entry>("EditableEntry").Text));
             Assert.Equal("Bob Stone", await OnMain(() => Field(page, "Host").FindByName<Entry>("EditableEntry").Text));
 
+            // An invitation with no employee fills the rest and leaves the host to pick.
+            await Enter("444444");
+            await Until(() => ViewModel.InvitationData?.name == "Nora Nohost");
+            Assert.Equal(("Nora Nohost", "Solo Co", (string)null), (ViewModel.VisitorName, ViewModel.VisitorCompany, ViewModel.VisitorHost));
+
             await Enter("222222");
             await Until(() => Message(page) == "Sorry, Invitation has expired");
             await Enter("333333");

@@ -376,9 +376,9 @@ namespace ProjectHorizonKiosk.Views
                     viewmodel.SelectedHost = getinvite.employee;
                     viewmodel.VisitorCompany = getinvite.company;
                     viewmodel.VisitorEmail = getinvite.email;
-                    // This dereferences employee, so an invitation without an employee fails here
-                    // after name, company and email are already set.
-                    viewmodel.VisitorHost = getinvite.employee.name;
+                    // An invitation without an employee leaves the host empty for the visitor to
+                    // pick.
+                    viewmodel.VisitorHost = getinvite.employee?.name;
                     viewmodel.InvitationData = getinvite;
                     viewmodel.IsHostJustSelected = true;
                 }
