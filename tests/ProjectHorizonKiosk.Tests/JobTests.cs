@@ -89,12 +89,26 @@ namespace ProjectHorizonKiosk.Tests
             Devices.GrantedPermissions.Add(Manifest.Permission.Camera);
             await OnMain(() => activation.FindByName<Button>("scanQrCodeButton").SendClicked());
             ZXingScannerPage scanner = await Open<ZXingScannerPage>();
-            var frame = new BarcodeWriterPixelData { Format = BarcodeFormat.QR_CODE, Options = { Width = 200, Height = 200 } }.Write("http://localhost:9051/ACT-42");
-            await OnMain(() => scanner.ProcessFrame(frame.Pixels, frame.Width, frame.Height));
+            ZXing.Rendering.PixelData Code(string licence) => new BarcodeWriterPixelData { Format = BarcodeFormat.QR_CODE, Options = { Width = 200, Height = 200 } }.Write("http://localhost:9051/" + licence);
+            var frame = Code("ACT-42");
+            // The camera hands on two frames of the code before the scanner closes: one result.
+            await OnMain(() =>
+            {
+                scanner.ProcessFrame(frame.Pixels, frame.Width, frame.Height);
+                scanner.ProcessFrame(frame.Pixels, frame.Width, frame.Height);
+            });
             await Until(() => Alerts.Count == 1);
             Assert.Equal("Problem: Licence " + Url + "ACT-42 was not activated: this licence server activates no kiosk.", Alerts[0]);
             Assert.Same(activation, await Open<KioskActivationPage>());
             Assert.Null(await OnMain(() => UtilityClass.GetPropertyData(UtilityClass.Variablenameclass.LicenseKeyPropertyStorageName)));
+
+            // Shown again, the scanner scans again.
+            await OnMain(() => activation.FindByName<Button>("scanQrCodeButton").SendClicked());
+            Assert.Same(scanner, await Open<ZXingScannerPage>());
+            frame = Code("ACT-43");
+            await OnMain(() => scanner.ProcessFrame(frame.Pixels, frame.Width, frame.Height));
+            await Until(() => Alerts.Any(alert => alert.Contains("ACT-43")));
+            Assert.Equal(2, Alerts.Count);
         }
 
         [Fact]

@@ -64,6 +64,8 @@ namespace ProjectHorizonKiosk.Views
         }
         async void ScanPage_OnScanResult(ZXing.Result result)
         {
+            // Frames that arrive before the scanner closes raise no second result.
+            scanPage.IsScanning = false;
             // Closing the scanner is queued to the main thread, so it runs independently of this
             // method, and the registration call below starts without waiting for it.
             Device.BeginInvokeOnMainThread(async () => { await Navigation.PopAsync(true); });
