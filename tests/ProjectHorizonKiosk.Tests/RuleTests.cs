@@ -1,3 +1,4 @@
+using Android;
 using System.Collections.ObjectModel;
 using ProjectHorizonKiosk.ApiClasses;
 using ProjectHorizonKiosk.Custom_Rendrer;
@@ -98,7 +99,7 @@ namespace ProjectHorizonKiosk.Tests
         }
 
         [Fact]
-        public async Task BadgePage_WithABlankRequiredValueAlertsAndReturnsToTheRoot()
+        public async Task BadgePage_ReturnsToTheRootOnABlankValueAndTriesAFailedCallThreeTimes()
         {
             await Boot(Id);
             await Open<SigninPropmptPage>();
@@ -107,6 +108,40 @@ namespace ProjectHorizonKiosk.Tests
             await Until(() => Alerts.Contains("Alert: Please make sure no required parameter is left blank"));
             await Open<SigninPropmptPage>();
             Assert.Equal(before, Store.Visitors.Count);
+
+            // The messages that a badge page shows, from when it is made.
+            Task<List<string>> Messages(VisitorEntryTransferableDatamodel model) => OnMain(() =>
+            {
+                var shown = new List<string>();
+                CustomMessage box = ((Grid)new VisitorsBadgePrintPage(model).Content).Children.OfType<CustomMessage>().Single();
+                box.PropertyChanged += (sender, e) => { if (e.PropertyName == "MainMessage" && box.MainMessage != null) shown.Add(box.MainMessage); };
+                return shown;
+            });
+            var visitor = new VisitorEntryTransferableDatamodel { NdaContent = "<p/>", VisitorsName = "Rita Retry", SignatureBase64Stream = "AAAA" };
+            StopServer();
+            List<string> registration;
+            try
+            {
+                registration = await Messages(visitor);
+                await Until(() => registration.Count == 3);
+                await Task.Delay(2000);
+            }
+            finally
+            {
+                StartServer();
+            }
+            Assert.Equal(3, registration.Count);
+
+            // The visit is stored, then the server restarts and forgets it: the photo upload is refused.
+            Devices.CameraPhoto = null;
+            List<string> upload = await Messages(visitor);
+            await Until(() => Store.Visitors.Count == 1);
+            StopServer();
+            StartServer();
+            Devices.CameraPhoto = Path.Combine(AppContext.BaseDirectory, "kiosk-data.json");
+            await Until(() => upload.Count == 3);
+            await Task.Delay(2000);
+            Assert.Equal(Enumerable.Repeat("Server sent invalid response", 3), upload);
         }
     }
 }

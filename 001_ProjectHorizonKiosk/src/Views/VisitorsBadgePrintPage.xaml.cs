@@ -17,6 +17,11 @@ namespace ProjectHorizonKiosk.Views
         public bool IsImageUploaded { get; private set; } = false;
         bool IsSignatureUploaded = false;
         bool IsVisitorsPicRequired = true;
+        // Each failed call is tried again after RetryDelay, up to MaxAttempts calls in all.
+        const int MaxAttempts = 3;
+        const int RetryDelay = 1000;
+        int ImageUploadAttempts = 0;
+        int RegistrationAttempts = 0;
         public VisitorsBadgePrintPage()
         {
             InitializeComponent();
@@ -99,9 +104,14 @@ namespace ProjectHorizonKiosk.Views
             else
             {
                 ShowMainMessageFrame(apiResponseResult.message);
-                // A failed upload is retried at once with the same bytes, with no limit. Each
-                // failure shows the server message first.
-                UploadVisitorImage(image_bytes);
+                // A failed upload is retried with the same bytes after a pause, a few times at
+                // most; after the last one the Home button ends the visit. Each failure
+                // shows the server message first.
+                if (++ImageUploadAttempts < MaxAttempts)
+                {
+                    await Task.Delay(RetryDelay);
+                    UploadVisitorImage(image_bytes);
+                }
             }
         }
         async void AddVisitorEntryToFormData()
@@ -158,17 +168,22 @@ namespace ProjectHorizonKiosk.Views
             else
             {
                 ShowMainMessageFrame(visitorsResponse.message);
-                // A failed registration retries the whole request with no limit. VisitID is set
+                // A failed registration retries the whole request after a pause, a few times at
+                // most; after the last one the Home button ends the visit. VisitID is set
                 // only after a successful response, so the photo step can never start before the
                 // visit exists.
-                AddVisitorEntryToFormData();
+                if (++RegistrationAttempts < MaxAttempts)
+                {
+                    await Task.Delay(RetryDelay);
+                    AddVisitorEntryToFormData();
+                }
             }
         }
         string GetSignedNda()
         {
             string date = DateTime.Now.ToString("dd-MM-yyyy");
-            // The "hh" format is a 12-hour clock with no AM/PM marker.
-            string time = DateTime.Now.ToString("hh:mm");
+            // A 12-hour clock with its AM/PM marker.
+            string time = DateTime.Now.ToString("hh:mm tt");
             string signed_nda = @"<html><head></head><body>
                                 <div id=""top_content_div"">
 		<p>
@@ -201,6 +216,7 @@ namespace ProjectHorizonKiosk.Views
             {
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
                 await imageFileStream.CopyToAsync(ms);
+                imageFileStream.Dispose();
                 ms.Seek(0, System.IO.SeekOrigin.Begin);
                 // The delegate always returns the same MemoryStream. The stream was rewound first
                 // because the same stream is handed back to the caller and read again with
