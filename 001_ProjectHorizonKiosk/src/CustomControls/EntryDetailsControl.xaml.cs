@@ -56,7 +56,7 @@ namespace ProjectHorizonKiosk.CustomControls
         /// </summary>
         public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(String), typeof(EntryDetailsControl), null, defaultBindingMode: BindingMode.TwoWay);
         public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(Command), typeof(EntryDetailsControl), null, defaultBindingMode: BindingMode.TwoWay);
-        public static readonly BindableProperty OnSearchCommandProperty = BindableProperty.Create("Command", typeof(Command), typeof(EntryDetailsControl), null, defaultBindingMode: BindingMode.TwoWay);
+        public static readonly BindableProperty OnSearchCommandProperty = BindableProperty.Create("OnSearchCommand", typeof(Command), typeof(EntryDetailsControl), null, defaultBindingMode: BindingMode.TwoWay);
         public static BindableProperty EntryhintsProperty = BindableProperty.Create("Entryhints", typeof(ObservableCollection<Employee>), typeof(EntryDetailsControl), null, defaultBindingMode: BindingMode.TwoWay);
         
         public EntryDetailsControl()
