@@ -301,8 +301,9 @@ namespace ProjectHorizonKiosk.Droid
 
                 hasrequetedTurnOnLocation = true;
                 LocationSettingsResult result = await LocationServices.SettingsApi.CheckLocationSettingsAsync(client, locationRequestBuilder.Build());
-                // Cleared after the await, so the next call can check again. If the await throws,
-                // the catch leaves the flag true.
+                client.Disconnect();
+                // Cleared after the await, so the next call can check again; the catch clears it
+                // too when the await throws.
                 hasrequetedTurnOnLocation = false;
                 if (result.Status.StatusCode == LocationSettingsStatusCodes.ResolutionRequired)
                 {
@@ -318,7 +319,7 @@ namespace ProjectHorizonKiosk.Droid
                 }
                 return false;
             }
-            catch { return false; }
+            catch { hasrequetedTurnOnLocation = false; return false; }
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 // Stand-in for Google Play services location and its API client. Location updates hand the
 // device's batch of fixes (Devices.Locations) to the callback once, on request; the settings
-// check answers from Devices.LocationSettingsOn.
+// check answers from Devices.LocationSettingsOn, or fails with Devices.LocationSettingsError.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,6 +19,10 @@ namespace Android.Gms.Common.Apis
     public class GoogleApiClient
     {
         public void Connect()
+        {
+        }
+
+        public void Disconnect()
         {
         }
 
@@ -135,6 +139,8 @@ namespace Android.Gms.Location
         {
             public Task<LocationSettingsResult> CheckLocationSettingsAsync(GoogleApiClient client, LocationSettingsRequest request)
             {
+                if (Devices.LocationSettingsError != null)
+                    return Task.FromException<LocationSettingsResult>(Devices.LocationSettingsError);
                 int code = Devices.LocationSettingsOn ? LocationSettingsStatusCodes.Success : LocationSettingsStatusCodes.ResolutionRequired;
                 return Task.FromResult(new LocationSettingsResult { Status = new Status { StatusCode = code } });
             }

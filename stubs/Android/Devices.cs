@@ -31,6 +31,11 @@ namespace Android
         public static bool LocationSettingsOn { get; set; } = true;
 
         /// <summary>
+        /// What the location settings check fails with; null when it answers.
+        /// </summary>
+        public static System.Exception LocationSettingsError { get; set; }
+
+        /// <summary>
         /// The photo file the camera app takes; null when it takes none.
         /// </summary>
         public static string CameraPhoto { get; set; }

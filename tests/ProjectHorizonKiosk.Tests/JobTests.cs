@@ -282,6 +282,21 @@ namespace ProjectHorizonKiosk.Tests
             await Until(() => lastFix.GetValue(activity) != null);
             Assert.Equal((3.0, 4.0), (((Lat_Long)lastFix.GetValue(activity)).latitude, ((Lat_Long)lastFix.GetValue(activity)).longitude));
 
+            // A settings check that fails on one resume is made again on the next.
+            Devices.Locations.Clear();
+            Devices.Locations.Add(new Location { Latitude = 5, Longitude = 6 });
+            Task Resume() => OnMain(() =>
+            {
+                activity.PerformPause();
+                activity.PerformResume();
+            });
+            Devices.LocationSettingsError = new InvalidOperationException("Play services unavailable");
+            await Resume();
+            Devices.LocationSettingsError = null;
+            Assert.Equal(3.0, await OnMain(() => ((Lat_Long)lastFix.GetValue(activity)).latitude));
+            await Resume();
+            await Until(() => ((Lat_Long)lastFix.GetValue(activity)).latitude == 5);
+
             await OnMain(() =>
             {
                 activity.OnRequestPermissionsResult(22000, new[] { Manifest.Permission.AccessFineLocation }, new[] { Permission.Granted });
