@@ -82,9 +82,11 @@ namespace ProjectHorizonKiosk.Tests
         public static NavigationPage Navigation => (NavigationPage)Application.Current.MainPage;
 
         /// <summary>
-        /// The message box of a page built on MyBaseContentPage.
+        /// The message box of a page built on MyBaseContentPage, and what it shows.
         /// </summary>
-        public static string Message(Page page) => ((Grid)((ContentPage)page).Content).Children.OfType<CustomMessage>().Single().MainMessage;
+        public static CustomMessage MessageBox(Page page) => ((Grid)((ContentPage)page).Content).Children.OfType<CustomMessage>().Single();
+
+        public static string Message(Page page) => MessageBox(page).MainMessage;
 
         public static async Task<T> Open<T>() where T : Page
         {

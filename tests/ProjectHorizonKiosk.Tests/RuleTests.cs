@@ -113,7 +113,7 @@ namespace ProjectHorizonKiosk.Tests
             Task<List<string>> Messages(VisitorEntryTransferableDatamodel model) => OnMain(() =>
             {
                 var shown = new List<string>();
-                CustomMessage box = ((Grid)new VisitorsBadgePrintPage(model).Content).Children.OfType<CustomMessage>().Single();
+                CustomMessage box = MessageBox(new VisitorsBadgePrintPage(model));
                 box.PropertyChanged += (sender, e) => { if (e.PropertyName == "MainMessage" && box.MainMessage != null) shown.Add(box.MainMessage); };
                 return shown;
             });
