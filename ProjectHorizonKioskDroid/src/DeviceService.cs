@@ -31,12 +31,12 @@ namespace ProjectHorizonKiosk.Droid
             var tap = new TapGestureRecognizer();
             tap.Tapped += async (sender, e) =>
             {
-                running = UtilityClass.IsShowIngSideShow = false;
+                running = UtilityClass.IsShowingSlideShow = false;
                 await Application.Current.MainPage.Navigation.PopModalAsync();
                 MessagingCenter.Send<object, bool>(this, "SlideShow", false);
             };
             image.GestureRecognizers.Add(tap);
-            UtilityClass.IsShowIngSideShow = true;
+            UtilityClass.IsShowingSlideShow = true;
             MessagingCenter.Send<object, bool>(this, "SlideShow", true);
             Application.Current.MainPage.Navigation.PushModalAsync(slides);
             Device.StartTimer(TimeSpan.FromSeconds(5), () =>

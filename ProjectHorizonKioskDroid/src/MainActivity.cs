@@ -25,7 +25,7 @@ namespace ProjectHorizonKiosk.Droid
 
         private FusedLocationProviderClient fusedLocationProviderClient;
         LocationRequest locationRequest;
-        private LocationCallback lb;
+        private LocationCallback locationCallback;
         private bool isrequestingLocation;
         private Lat_Long lat_Long;
         private LocationSettingsRequest.Builder locationRequestBuilder;
@@ -176,7 +176,7 @@ namespace ProjectHorizonKiosk.Droid
                 {
                     if (this.fusedLocationProviderClient == null)
                         this.fusedLocationProviderClient = LocationServices.GetFusedLocationProviderClient(this);
-                    fusedLocationProviderClient.RequestLocationUpdates(locationRequest, lb, null);
+                    fusedLocationProviderClient.RequestLocationUpdates(locationRequest, locationCallback, null);
                     isrequestingLocation = true;
                     System.Console.WriteLine("Starting location updates");
                 });
@@ -196,9 +196,9 @@ namespace ProjectHorizonKiosk.Droid
         {
             try
             {
-                if (lb != null && fusedLocationProviderClient != null)
+                if (locationCallback != null && fusedLocationProviderClient != null)
                 {
-                    fusedLocationProviderClient.RemoveLocationUpdates(lb);
+                    fusedLocationProviderClient.RemoveLocationUpdates(locationCallback);
                     isrequestingLocation = false;
                 }
             }
@@ -258,8 +258,8 @@ namespace ProjectHorizonKiosk.Droid
 
         private void ConfigureLocationCallBack()
         {
-            lb = new LocationCallback();
-            lb.LocationResult += MainActivity_LocationResult;
+            locationCallback = new LocationCallback();
+            locationCallback.LocationResult += MainActivity_LocationResult;
         }
 
         /// <summary>

@@ -140,13 +140,13 @@ namespace ProjectHorizonKiosk.Tests
             SigninPropmptPage prompt = await Open<SigninPropmptPage>();
             await Until(() => Top is ContentPage slides && slides.Content is Image, 70);
             var slide = (Image)((ContentPage)Top).Content;
-            Assert.True(UtilityClass.IsShowIngSideShow);
+            Assert.True(UtilityClass.IsShowingSlideShow);
             Assert.Equal("1.png", ((FileImageSource)slide.Source).File);
             await Until(() => ((FileImageSource)slide.Source).File == "2.png", 8);
             await OnMain(() => ((TapGestureRecognizer)slide.GestureRecognizers[0]).SendTapped(slide));
             Assert.Same(prompt, await Open<SigninPropmptPage>());
             Assert.Equal(new[] { true, false }, states);
-            Assert.False(prompt.IsSlideShowRunning || UtilityClass.IsShowIngSideShow);
+            Assert.False(prompt.IsSlideShowRunning || UtilityClass.IsShowingSlideShow);
             MessagingCenter.Unsubscribe<object, bool>(states, "SlideShow");
         }
 

@@ -12,7 +12,7 @@ namespace ProjectHorizonKiosk.HelperClasses
             public const string LicenseKeyPropertyStorageName = "LicenseKey";
         }
 
-        public static bool IsShowIngSideShow { get; set; }
+        public static bool IsShowingSlideShow { get; set; }
 
         private static Configurations configurations;
         /// <summary>

@@ -37,8 +37,8 @@ namespace ProjectHorizonKiosk.Views
         {
             try
             {
-                var obj = GetPropertyData(Variablenameclass.LicenseKeyPropertyStorageName);
-                if (obj != null)
+                var licenseKey = GetPropertyData(Variablenameclass.LicenseKeyPropertyStorageName);
+                if (licenseKey != null)
                 {
                     // The sign-in page is pushed before this page is removed, so the navigation
                     // stack never becomes empty in between.

@@ -131,7 +131,7 @@ namespace ProjectHorizonKiosk.Views
 
         private async void WaitAndStartSlideShow()
         {
-            if (!thispagevisible || slideshowOpStarted || UtilityClass.IsShowIngSideShow)
+            if (!thispagevisible || slideshowOpStarted || UtilityClass.IsShowingSlideShow)
             {
                 return;
             }

@@ -200,7 +200,7 @@ namespace ProjectHorizonKiosk.Views
 
                     CustomEntry.TitleHint = c.FieldName;
 
-                    CustomEntry.Unfocused += CustomEntry_Focused;
+                    CustomEntry.Unfocused += CustomEntry_Unfocused;
 
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -241,7 +241,7 @@ namespace ProjectHorizonKiosk.Views
             });
         }
 
-        private void CustomEntry_Focused(object sender, FocusEventArgs e)
+        private void CustomEntry_Unfocused(object sender, FocusEventArgs e)
         {
         }
 
