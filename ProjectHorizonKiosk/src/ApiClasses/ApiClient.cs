@@ -49,8 +49,7 @@ namespace ProjectHorizonKiosk.ApiClasses
                 {
                     string response = await httpResponseMessage.Content.ReadAsStringAsync();
                     Console.WriteLine(response);
-                    ApiResponseResult apiResponse = JsonConvert.DeserializeObject<ApiResponseResult>(response);
-                    return apiResponse;
+                    return JsonConvert.DeserializeObject<ApiResponseResult>(response);
                 }
                 else
                 {
@@ -84,8 +83,7 @@ namespace ProjectHorizonKiosk.ApiClasses
                 if (response.IsSuccessStatusCode)
                 {
                     var returned_data = await response.Content.ReadAsStringAsync();
-                    var deserialeze = JsonConvert.DeserializeObject<InviteResponse>(returned_data);
-                    return deserialeze;
+                    return JsonConvert.DeserializeObject<InviteResponse>(returned_data);
                 }
                 else
                 {
@@ -131,8 +129,7 @@ namespace ProjectHorizonKiosk.ApiClasses
                     var returned_data  = await httpResponse.Content.ReadAsStringAsync();
                     // The declared return type is the base result, but the body is parsed as a
                     // visitors response.
-                    var deserialeze = JsonConvert.DeserializeObject<VisitorsResponse>(returned_data);
-                    return deserialeze;
+                    return JsonConvert.DeserializeObject<VisitorsResponse>(returned_data);
 
                 }
                 else
@@ -170,8 +167,7 @@ namespace ProjectHorizonKiosk.ApiClasses
                 if(response.IsSuccessStatusCode)
                 {
                     var json_string = await response.Content.ReadAsStringAsync();
-                    var deserialized = JsonConvert.DeserializeObject<VisitorsResponse>(json_string);
-                    return deserialized;
+                    return JsonConvert.DeserializeObject<VisitorsResponse>(json_string);
                 }
                 else
                 {
@@ -196,8 +192,7 @@ namespace ProjectHorizonKiosk.ApiClasses
                 if(response.IsSuccessStatusCode)
                 {
                     string return_json = await response.Content.ReadAsStringAsync();
-                    var deserializereturned = JsonConvert.DeserializeObject<ApiResponseResult>(return_json);
-                    return deserializereturned;
+                    return JsonConvert.DeserializeObject<ApiResponseResult>(return_json);
                 }
                 else
                 {
@@ -228,8 +223,7 @@ namespace ProjectHorizonKiosk.ApiClasses
                 if (response.IsSuccessStatusCode)
                 {
                     string return_json = await response.Content.ReadAsStringAsync();
-                    var deserializereturned = JsonConvert.DeserializeObject<ApiResponseResult>(return_json);
-                    return deserializereturned;
+                    return JsonConvert.DeserializeObject<ApiResponseResult>(return_json);
                 }
                 else
                 {
@@ -259,8 +253,7 @@ namespace ProjectHorizonKiosk.ApiClasses
                 if(response.IsSuccessStatusCode)
                 {
                   var string_return = await response.Content.ReadAsStringAsync();
-                   var nda_text = JsonConvert.DeserializeObject<VisitorNdaResult>(string_return);
-                    return nda_text;
+                    return JsonConvert.DeserializeObject<VisitorNdaResult>(string_return);
                 }
                 else
                 {
@@ -291,8 +284,7 @@ namespace ProjectHorizonKiosk.ApiClasses
                 if(response.IsSuccessStatusCode)
                 {
                     var ConfigJson = await response.Content.ReadAsStringAsync();
-                    var deserialized = JsonConvert.DeserializeObject<ConfigurationResponse>(ConfigJson);
-                    return deserialized;
+                    return JsonConvert.DeserializeObject<ConfigurationResponse>(ConfigJson);
                 }else
                  return new ConfigurationResponse() { success = false, message = "Server returned an invalide response code: "+response.StatusCode + " Sit tight we will look into this ASAP!" };
             }catch(HttpRequestException)
@@ -320,8 +312,7 @@ namespace ProjectHorizonKiosk.ApiClasses
                 if(response.IsSuccessStatusCode)
                 {
                    var returned_data =  await response.Content.ReadAsStringAsync();
-                    var deserialize = JsonConvert.DeserializeObject<EmployeesResponse>(returned_data);
-                    return deserialize;
+                    return JsonConvert.DeserializeObject<EmployeesResponse>(returned_data);
                 }
                 else
                 {
@@ -352,12 +343,7 @@ namespace ProjectHorizonKiosk.ApiClasses
                 {
                     // The stream belongs to the response content and is handed to the caller
                     // without copying.
-                    var stream =  await response.Content.ReadAsStreamAsync();
-                    if (stream != null)
-                    {
-                        return stream;
-                    }else
-                        return null;
+                    return await response.Content.ReadAsStreamAsync();
                 }
                 else
                     return null;
