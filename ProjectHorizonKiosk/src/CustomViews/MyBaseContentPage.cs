@@ -16,8 +16,6 @@ namespace ProjectHorizonKiosk.CustomViews
             set { SetValue(MyContentProperty, value); }
         }
 
-        public Color AccentColor { get; set; } = Color.Accent;
-
         private readonly Grid container = new Grid();
         private readonly ActivityIndicator progressIndicator = new ActivityIndicator { IsVisible = false, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center };
         private readonly CustomMessage mainMessage = new CustomMessage { VerticalOptions = LayoutOptions.End, Margin = 10 };

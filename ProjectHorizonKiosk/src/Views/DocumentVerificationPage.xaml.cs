@@ -218,10 +218,7 @@ namespace ProjectHorizonKiosk.Views
         { 
             // The count is read again from the pad after every stroke, so the view model always
             // holds the current total.
-            var strokesDrawn = VisitorSignaturePad.Strokes;
-            int strokes = strokesDrawn.Count();
-
-            viewmodel.NumberOfStrokes = strokes;
+            viewmodel.NumberOfStrokes = VisitorSignaturePad.Strokes.Count();
         }
 
 

@@ -25,7 +25,6 @@ namespace ProjectHorizonKiosk.Views
             // attached only once.
             scanPage = new ZXingScannerPage();
             scanPage.OnScanResult += ScanPage_OnScanResult;
-            AccentColor = AccentColor;
 
         }
         protected override void OnAppearing()

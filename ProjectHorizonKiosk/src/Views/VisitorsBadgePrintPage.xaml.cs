@@ -66,8 +66,7 @@ namespace ProjectHorizonKiosk.Views
                     }
                     else
                     {
-                        byte[] stream_bytes = memoryStream.ToArray();
-                        UploadVisitorImage(stream_bytes);
+                        UploadVisitorImage(memoryStream.ToArray());
                     }
                 }
                 else
@@ -147,18 +146,15 @@ namespace ProjectHorizonKiosk.Views
             
             // Only the date part of the current local time is kept, then one day is added, so the
             // value is always the coming midnight and never the current time.
-            DateTime dateTime = DateTime.Now;
-            dateTime = dateTime.Date;
-            dateTime = dateTime.AddDays(1 );
+            DateTime dateTime = DateTime.Now.Date.AddDays(1);
             // Converts local midnight to UTC by subtracting the offset returned by
             // UtilityClass.GetTimeOffsetInSeconds. Example: with an offset of 19800 seconds,
             // midnight on the 6th becomes 18:30:00 on the 5th.
             dateTime = dateTime.AddSeconds(-UtilityClass.GetTimeOffsetInSeconds());
             visitorModel.local_utc_midnight = dateTime.ToString("yyyy-MM-dd HH:mm:ss");
-            DataModels.VisitorsResponse visitorsResponse;
 
             ShowIndeterminateProgressBar(true);
-            visitorsResponse = await ApiClient.AddNewVisitor(visitorModel);
+            DataModels.VisitorsResponse visitorsResponse = await ApiClient.AddNewVisitor(visitorModel);
             ShowIndeterminateProgressBar(false);
             if (visitorsResponse.success)
             {
@@ -198,12 +194,7 @@ namespace ProjectHorizonKiosk.Views
                                     src='data:image/png;base64," + EntryPageDataModel.SignatureBase64Stream + @"'/> </div>";
             string end = "</body></html>";
 
-            string SignedNdaContent =  signed_nda + content + signature + end;
-            
-
-
-           
-            return SignedNdaContent;
+            return signed_nda + content + signature + end;
         }
         protected override void OnAppearing()
         {
@@ -221,7 +212,7 @@ namespace ProjectHorizonKiosk.Views
                 // The delegate always returns the same MemoryStream. The stream was rewound first
                 // because the same stream is handed back to the caller and read again with
                 // ToArray.
-                VisitorProfilePicImage.Source = ImageSource.FromStream((() => ms));
+                VisitorProfilePicImage.Source = ImageSource.FromStream(() => ms);
 
                 return ms;
 

@@ -212,7 +212,7 @@ namespace ProjectHorizonKiosk.Views
 
         private void Add_Answers_toList(View sender)
         {
-            var customEntry = ((sender) as EntryDetailsControl);
+            var customEntry = sender as EntryDetailsControl;
 
             if (customEntry == null)
                 return;
