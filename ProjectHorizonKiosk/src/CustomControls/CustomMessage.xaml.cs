@@ -8,14 +8,14 @@ namespace ProjectHorizonKiosk.CustomControls {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CustomMessage : Grid {
 
-        public static BindableProperty MainMessageProperty = BindableProperty.Create("MainMessage", typeof(string), typeof(CustomMessage), default(string), BindingMode.OneWay, null, null, null, null,null);
+        public static BindableProperty MainMessageProperty = BindableProperty.Create("MainMessage", typeof(string), typeof(CustomMessage), default(string), BindingMode.OneWay);
         public string MainMessage
         {
             get { return (string)GetValue(MainMessageProperty); }
             set { SetValue(MainMessageProperty, value); }
         }
 
-        public static BindableProperty BackgroundColorProperty = BindableProperty.Create("BackgroundColor", typeof(Color), typeof(CustomMessage), Color.Black, BindingMode.OneWay, null, null, null, null, null);
+        public static BindableProperty BackgroundColorProperty = BindableProperty.Create("BackgroundColor", typeof(Color), typeof(CustomMessage), Color.Black, BindingMode.OneWay);
         /// <summary>
         /// Hides Grid.BackgroundColor, so this colour goes to the inner frame through
         /// OnPropertyChanged and the Grid's own background is left unchanged.
@@ -26,7 +26,7 @@ namespace ProjectHorizonKiosk.CustomControls {
             set { SetValue(BackgroundColorProperty, value); }
         }
 
-        public static BindableProperty AutohideProperty = BindableProperty.Create("Autohide", typeof(bool), typeof(CustomMessage), false, BindingMode.TwoWay, null, null, null, null, null);
+        public static BindableProperty AutohideProperty = BindableProperty.Create("Autohide", typeof(bool), typeof(CustomMessage), false, BindingMode.TwoWay);
         public bool Autohide
         {
             get { return (Boolean)GetValue(AutohideProperty); }
@@ -36,7 +36,7 @@ namespace ProjectHorizonKiosk.CustomControls {
         /// <summary>
         /// In milliseconds: 5000 is five seconds.
         /// </summary>
-        public static BindableProperty AutohidetimeoutProperty = BindableProperty.Create("Autohidetimeout", typeof(int), typeof(CustomMessage), 5000, BindingMode.TwoWay, null, null, null, null, null);
+        public static BindableProperty AutohidetimeoutProperty = BindableProperty.Create("Autohidetimeout", typeof(int), typeof(CustomMessage), 5000, BindingMode.TwoWay);
         public int Autohidetimeout
         {
             get { return (int)GetValue(AutohidetimeoutProperty); }
